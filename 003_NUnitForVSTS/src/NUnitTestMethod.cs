@@ -1,0 +1,135 @@
+namespace NUnitForVSTS
+{
+    using System;
+
+    using Microsoft.VisualStudio.TestTools.Common;
+
+    using NUnit.Core;
+    using System.Reflection;
+
+    /// <summary>NUnit test method element</summary>
+    [Serializable]
+    class NUnitTestMethod : ICloneable
+    {
+        #region Constructors (4)
+        private NUnitTestMethod()
+        {
+        }
+
+        /// <summary>Copy ctor</summary>
+        private NUnitTestMethod(NUnitTestMethod copy)
+        {
+            Check.NotNull(copy, "copy");
+
+            // The copy must cover every persisted field. A new field needs a line here or Clone
+            // will drop it.
+            name = copy.name;
+            className = copy.className;
+            expectedException = copy.expectedException;
+            expectedExceptionMessage = copy.expectedExceptionMessage;
+        }
+
+        public NUnitTestMethod(MethodInfo methodInfo)
+        {
+            name = methodInfo.Name;
+            className = Assembly.CreateQualifiedName(methodInfo.DeclaringType.Assembly.FullName,
+                methodInfo.DeclaringType.FullName);
+            // The attribute is read through reflection, using its ExceptionType and
+            // ExpectedMessage properties by name.
+            Attribute expectedException = GetExpectedException(methodInfo);
+            if (expectedException != null)
+            {
+                this.expectedException = GetExpectedExceptionType(expectedException).AssemblyQualifiedName;
+                this.expectedExceptionMessage = GetExpectedMessage(expectedException);
+            }
+        }
+        
+        /// <summary>
+        /// Looks up the property by name, so the attribute type must declare one called
+        /// ExpectedMessage.
+        /// </summary>
+        private string GetExpectedMessage(Attribute expectedExceptionAttribute)
+        {
+            Type type = expectedExceptionAttribute.GetType();
+            PropertyInfo property = type.GetProperty("ExpectedMessage");
+            return (string)property.GetValue(expectedExceptionAttribute, null);
+        }
+
+        private Type GetExpectedExceptionType(Attribute expectedExceptionAttribute)
+        {
+            Type type = expectedExceptionAttribute.GetType();
+            PropertyInfo property = type.GetProperty("ExceptionType");
+            return (Type)property.GetValue(expectedExceptionAttribute, null);
+        }
+
+        public NUnitTestMethod(NUnit.Core.NUnitTestMethod method)
+        {
+            name = method.Method.Name;
+            className = method.FixtureType.AssemblyQualifiedName;
+            // Must run before the reads below, which take their values from method.
+            NUnitFramework.ApplyExpectedExceptionAttribute(method.Method, method);
+            // Prefers the resolved type's assembly-qualified name. Otherwise the exception name is
+            // kept as the string it was given.
+            if (method.ExpectedException != null)
+                expectedException = method.ExpectedException.AssemblyQualifiedName;
+            else
+                expectedException = method.ExpectedExceptionName;
+            // Only the persisted field holds the message. No property exposes it.
+            expectedExceptionMessage = method.ExpectedMessage;
+        }
+
+        private Attribute GetExpectedException(MethodInfo methodInfo)
+        {
+            return Common.GetAttribute(methodInfo, "NUnit.Framework.ExpectedExceptionAttribute");            
+        }
+        
+        #endregion
+
+        #region Properties (3)
+        /// <summary>Test method name</summary>
+        public string Name
+        {
+            get { return name; }
+        }
+
+        /// <summary>Fully qualified name of the test fixture type</summary>
+        public string ClassName
+        {
+            get { return className; }
+        }
+
+        public string ExpectedException
+        {
+            get { return expectedException; }
+            set { expectedException = value; }
+        }
+        #endregion
+
+        #region Methods (1)
+        /// <summary>Clones this instance</summary>
+        public Object Clone()
+        {
+            // A field-by-field copy is enough because every field is an immutable string.
+            return new NUnitTestMethod(this);
+        }
+        
+        #endregion
+
+        #region Fields (4)
+        /// <summary>Test method name</summary>
+        [PersistenceElementName("name")]
+        private string name;
+
+        /// <summary>Fully qualified name of the test fixture type</summary>
+        [PersistenceElementName("className")]
+        private string className;
+
+        /// <summary>Fully qualified name of the expected exception type</summary>
+        [PersistenceElementName("expectedException")]
+        private string expectedException;
+
+        [PersistenceElementName("expectedExceptionMessage")]
+        private string expectedExceptionMessage;
+        #endregion
+    }
+}
