@@ -68,14 +68,19 @@ namespace NUnitForVSTS
             className = method.FixtureType.AssemblyQualifiedName;
             // Must run before the reads below, which take their values from method.
             NUnitFramework.ApplyExpectedExceptionAttribute(method.Method, method);
+            // NUnit 2.6 keeps the expected exception in the method's attribute, not in the test.
             // Prefers the resolved type's assembly-qualified name. Otherwise the exception name is
             // kept as the string it was given.
-            if (method.ExpectedException != null)
-                expectedException = method.ExpectedException.AssemblyQualifiedName;
+            Attribute attribute = GetExpectedException(method.Method);
+            if (attribute == null)
+                return;
+            Type expectedType = (Type)Reflect.GetPropertyValue(attribute, "ExpectedException");
+            if (expectedType != null)
+                expectedException = expectedType.AssemblyQualifiedName;
             else
-                expectedException = method.ExpectedExceptionName;
+                expectedException = (string)Reflect.GetPropertyValue(attribute, "ExpectedExceptionName");
             // Only the persisted field holds the message. No property exposes it.
-            expectedExceptionMessage = method.ExpectedMessage;
+            expectedExceptionMessage = (string)Reflect.GetPropertyValue(attribute, "ExpectedMessage");
         }
 
         private Attribute GetExpectedException(MethodInfo methodInfo)

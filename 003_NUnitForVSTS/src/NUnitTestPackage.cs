@@ -20,6 +20,9 @@ namespace NUnitForVSTS
     using System.IO;
     using VSConstants = Microsoft.VisualStudio.VSConstants;
 
+    using NUnitForVSTS.NUnitTest;
+    using NUnitTestElement = NUnitForVSTS.NUnitTest.UnitTest;
+
     /// <summary>
     /// This is the class that implements the package exposed by this assembly.
     ///
@@ -66,6 +69,30 @@ namespace NUnitForVSTS
                 System.Diagnostics.Debug.Assert(instance != null, "Package needs to be created before Instance is called.");
                 return instance;
             }
+        }
+
+        /// <summary>
+        /// Hooks the solution and build events and provides the result service for the NUnit test
+        /// type.
+        /// </summary>
+        protected override void Initialize()
+        {
+            base.Initialize();
+            instance = this;
+            Services = new ServiceProvider(this);
+            ((IServiceContainer)this).AddService(typeof(ITestService), CreateTestService);
+
+            Events events = Services.DTE.Events;
+            solutionEvents = events.SolutionEvents;
+            solutionEvents.Opened += OnSolutionOpened;
+            solutionEvents.ProjectAdded += OnProjectAdded;
+            buildEvents = events.BuildEvents;
+            buildEvents.OnBuildProjConfigDone += OnBuildProjConfigDone;
+        }
+
+        private object CreateTestService(IServiceContainer container, Type serviceType)
+        {
+            return new NUnitTestService(this);
         }
 
         private void OnProjectAdded(Project project)
