@@ -81,7 +81,7 @@ namespace VisualStudioHost
             foreach (ProvideAutoLoadAttribute autoLoad in typeof(NUnitTestPackage).GetCustomAttributes<ProvideAutoLoadAttribute>())
             {
                 if (autoLoad.LoadGuid == SolutionExists)
-                    VisualStudio.CheckLoadKey(typeof(NUnitTestPackage));
+                    ide.LoadPackage(typeof(NUnitTestPackage));
             }
             ide.OpenSolution();
             return 0;

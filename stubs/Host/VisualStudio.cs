@@ -101,15 +101,16 @@ namespace VisualStudioHost
         /// Loads a package as Visual Studio 2008 does without the SDK: it needs a valid package load
         /// key in the package's resources. This stand-in can verify none, so it refuses every package.
         /// </summary>
-        public static void CheckLoadKey(Type packageType)
+        public void LoadPackage(Type packageType)
         {
             ProvideLoadKeyAttribute loadKey = packageType.GetCustomAttribute<ProvideLoadKeyAttribute>();
             string resource = packageType.Assembly.GetManifestResourceNames().FirstOrDefault(name => name.EndsWith("VSPackage.resources"));
             string key = loadKey == null || resource == null ? null
                 : new ResourceManager(resource.Substring(0, resource.Length - ".resources".Length), packageType.Assembly).GetString(loadKey.ResourceId.ToString());
-            throw new InvalidOperationException(key == null
-                ? "Package '" + packageType.FullName + "' has no package load key (resource " + loadKey?.ResourceId + "): Visual Studio refuses to load it."
-                : "Package '" + packageType.FullName + "': its package load key can't be verified here, so Visual Studio refuses to load it.");
+            if (key == null)
+                throw new InvalidOperationException("Package '" + packageType.FullName + "' has no package load key (resource "
+                    + loadKey?.ResourceId + "): Visual Studio refuses to load it.");
+            throw new InvalidOperationException("Package '" + packageType.FullName + "': its package load key can't be verified here, so Visual Studio refuses to load it.");
         }
 
         /// <summary>Creates the Tip that the package registers for its test type, with the Test Manager.</summary>
