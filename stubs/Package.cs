@@ -116,15 +116,13 @@ namespace Microsoft.VisualStudio.Shell
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DefaultRegistryRootAttribute : Attribute
     {
-        public DefaultRegistryRootAttribute(string root) { Root = root; }
-        public string Root { get; }
+        public DefaultRegistryRootAttribute(string root) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class InstalledProductRegistrationAttribute : Attribute
     {
-        public InstalledProductRegistrationAttribute(bool useInterface, string name, string details, string productId) { Name = name; }
-        public string Name { get; }
+        public InstalledProductRegistrationAttribute(bool useInterface, string name, string details, string productId) { }
     }
 
     /// <summary>The UI context (such as "a solution exists") upon which the host loads the package.</summary>
@@ -150,8 +148,7 @@ namespace Microsoft.VisualStudio.Shell
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class ProvideToolWindowAttribute : Attribute
     {
-        public ProvideToolWindowAttribute(Type toolType) { ToolType = toolType; }
-        public Type ToolType { get; }
+        public ProvideToolWindowAttribute(Type toolType) { }
         public ToolWindowOrientation Orientation { get; set; }
         public VsDockStyle Style { get; set; }
     }

@@ -37,17 +37,18 @@ namespace Tests
         }
 
         [Fact]
-        public void AdapterReportsATestWhoseAssemblyIsGoneAsAnError()
+        public void AdapterReportsATestWhoseAssemblyIsGoneAsAnErrorAndOneWhoseClassIsGoneAsNotRunnable()
         {
             VisualStudio ide = new VisualStudio("Tests");
             Tip tip = ide.CreateTip(typeof(NUnitTestPackage));
             UnitTest test = DiscoverTests.Load(DiscoverTests.Sample).First();
             UnitTest moved = (UnitTest)test.Clone();
             typeof(UnitTest).GetProperty("CodeBase").SetValue(moved, "/nowhere/SampleTests.dll");
+            UnitTest renamed = (UnitTest)test.Clone();
+            typeof(UnitTest).GetProperty("FullyQualifiedClassName").SetValue(renamed, "SampleTests.Gone");
 
-            TestResult result = ide.Run(tip, new[] { moved }).Single();
-
-            Assert.Equal(TestOutcome.Error, result.Outcome);
+            Assert.Equal(new[] { TestOutcome.Error, TestOutcome.NotRunnable },
+                ide.Run(tip, new[] { moved, renamed }).Select(result => result.Outcome).ToArray());
         }
 
         [Fact]
