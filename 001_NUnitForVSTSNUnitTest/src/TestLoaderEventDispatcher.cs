@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.VisualStudio.TestTools.Common;
@@ -47,6 +48,8 @@ namespace NUnitForVSTS.NUnitTest
         /// </summary>
         protected void LoadAssemblyInLoader(string location)
         {
+            if (!File.Exists(location))
+                throw new FileNotFoundException("Could not find file '" + location + "'.", location);
             AssemblyName.GetAssemblyName(location);
             _loader.LoadProject(new string[] { location });
             LoadedLocationInLoader = location;
