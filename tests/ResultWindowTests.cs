@@ -16,8 +16,7 @@ namespace Tests
         {
             VisualStudio ide = new VisualStudio("Solution");
             Tip tip = ide.CreateTip(typeof(NUnitTestPackage));
-            ITestElement failing = tip.Load(DiscoverTests.Sample, null, new DiscoverTests.Warnings())
-                .Cast<ITestElement>().Single(test => test.Name == "FailsAnAssertion");
+            ITestElement failing = DiscoverTests.Load(DiscoverTests.Sample).Single(test => test.Name == "FailsAnAssertion");
             TestResult result = ide.Run(tip, new[] { failing }).Single();
 
             using (NUnitTestPackage package = PackageTests.Site(ide))
