@@ -37,6 +37,10 @@ namespace Tests
                 Assert.All(tests, test => Assert.Equal("Solution", test.ProjectData.SolutionName));
                 Assert.All(tests, test => Assert.NotEqual(Guid.Empty, test.ProjectData.ProjectId));
 
+                // A build of a project that is no longer in the solution leaves the tests.
+                IdeObject.Of(ide.DTE.Events.BuildEvents).Raise("OnBuildProjConfigDone", "Removed.csproj", "Debug", "Any CPU", "Debug", true);
+                Assert.Equal(6, ide.Tmi.GetTests().Length);
+
                 ide.SetOutput(project, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VisualStudioStubs.dll"));
                 ide.Build(project, false);
                 Assert.Equal(6, ide.Tmi.GetTests().Length);

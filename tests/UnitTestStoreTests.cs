@@ -15,7 +15,7 @@ namespace Tests
         {
             UnitTest test = DiscoverTests.Load(DiscoverTests.Sample).Single(candidate => candidate.Name == "Passes");
             XmlDocument document = new XmlDocument();
-            XmlElement element = (XmlElement)document.AppendChild(document.CreateElement(test.ElementName));
+            XmlElement element = (XmlElement)document.AppendChild(document.CreateElement(test.ElementName, test.NamespaceUri));
             test.Save(element, new XmlTestStoreParameters());
             test.Save(element, new XmlTestStoreParameters());
             Assert.Equal(1, element.GetElementsByTagName("TestMethod").Count);

@@ -27,9 +27,10 @@ namespace NUnitForVSTS.NUnitTest
 
         public IDictionary<ITestElement, UnitTestResult> ExecuteTestForClass(List<UnitTest> testClass)
         {
-            // Every call starts with fresh results, test map and output buffers. An empty list
-            // returns an empty dictionary without loading anything.
+            // Every call starts with fresh results, current result, test map and output buffers.
+            // An empty list returns an empty dictionary without loading anything.
             _testResults = new Dictionary<ITestElement, UnitTestResult>();
+            _currentTestResult = null;
             if (testClass.Count == 0)
             {
                 return _testResults;
@@ -75,6 +76,8 @@ namespace NUnitForVSTS.NUnitTest
 
         protected override void TestIsStarted(TestName testName)
         {
+            // Until the started test is found, no result is current, so its finish changes none.
+            _currentTestResult = null;
             try
             {
                 // A started test missing from CurrentTests throws here. The catch then marks every
@@ -142,6 +145,8 @@ namespace NUnitForVSTS.NUnitTest
         {
             try
             {
+                if (_currentTestResult == null)
+                    return;
                 // Any result that is neither failure nor success is also reported as Failed.
                 if (nunitResult.IsFailure)
                 {

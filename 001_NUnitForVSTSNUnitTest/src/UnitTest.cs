@@ -416,9 +416,9 @@ namespace NUnitForVSTS.NUnitTest
         /// </summary>
         public string NamespaceUri
         {
-            // Returns the test's code namespace, so the XML namespace differs per test class. It
-            // is empty for a class without a namespace.
-            get { return Namespace; }
+            // Empty, so the element and its TestMethod child carry no XML namespace and the
+            // unprefixed XPath in Save and Load finds the child.
+            get { return String.Empty; }
         }
 
         #endregion

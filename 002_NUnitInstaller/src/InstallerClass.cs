@@ -62,13 +62,14 @@ namespace NUnitInstaller{
             // skipped silently.
             if(sRegKey != null){
                 sEnvPath = sRegKey.GetValue("EnvironmentPath") as string;
+                sRegKey.Close();
                 if(!string.IsNullOrEmpty(sEnvPath)){
                     if(File.Exists(sEnvPath)){
                         // devenv /setup rebuilds the IDE's package cache so the registry change is
                         // picked up; waiting keeps the installer step from finishing before that
                         // rebuild does.
-                        Process pTemp = Process.Start(sEnvPath, "/setup");
-                        if(pTemp != null) pTemp.WaitForExit();
+                        using(Process pTemp = Process.Start(sEnvPath, "/setup"))
+                            if(pTemp != null) pTemp.WaitForExit();
                     }
                 }
             }

@@ -34,12 +34,15 @@ namespace NUnitForVSTS
             name = methodInfo.Name;
             className = Assembly.CreateQualifiedName(methodInfo.DeclaringType.Assembly.FullName,
                 methodInfo.DeclaringType.FullName);
-            // The attribute is read through reflection, using its ExceptionType and
-            // ExpectedMessage properties by name.
+            // The attribute is read through reflection, using its ExpectedException,
+            // ExpectedExceptionName and ExpectedMessage properties by name. An attribute that
+            // names the exception only as a string has no type, so the name is kept.
             Attribute expectedException = GetExpectedException(methodInfo);
             if (expectedException != null)
             {
-                this.expectedException = GetExpectedExceptionType(expectedException).AssemblyQualifiedName;
+                Type expectedType = GetExpectedExceptionType(expectedException);
+                this.expectedException = expectedType != null ? expectedType.AssemblyQualifiedName
+                    : (string)Reflect.GetPropertyValue(expectedException, "ExpectedExceptionName");
                 this.expectedExceptionMessage = GetExpectedMessage(expectedException);
             }
         }
@@ -58,7 +61,7 @@ namespace NUnitForVSTS
         private Type GetExpectedExceptionType(Attribute expectedExceptionAttribute)
         {
             Type type = expectedExceptionAttribute.GetType();
-            PropertyInfo property = type.GetProperty("ExceptionType");
+            PropertyInfo property = type.GetProperty("ExpectedException");
             return (Type)property.GetValue(expectedExceptionAttribute, null);
         }
 

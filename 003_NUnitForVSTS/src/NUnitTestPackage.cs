@@ -123,6 +123,7 @@ namespace NUnitForVSTS
                 ((IServiceContainer)this).RemoveService(typeof(ITestService));
                 instance = null;
             }
+            base.Dispose(disposing);
         }
 
         // Removal runs first so that tests deleted from the assembly leave the list. Adding or
@@ -136,7 +137,8 @@ namespace NUnitForVSTS
         private void RemoveNUnitTests(Project project)
         {
             ITmi tmi = Services.Tmi;
-            if (tmi != null)
+            // A build of a project that the lookup can't find in the solution removes nothing.
+            if (tmi != null && project != null)
             {
                 ArrayList elements = new ArrayList();
                 // A project with a null UniqueName matches every NUnit test, so all of them are
