@@ -77,13 +77,13 @@ namespace NUnitForVSTS
             Attribute attribute = GetExpectedException(method.Method);
             if (attribute == null)
                 return;
-            Type expectedType = (Type)Reflect.GetPropertyValue(attribute, "ExpectedException");
+            Type expectedType = GetExpectedExceptionType(attribute);
             if (expectedType != null)
                 expectedException = expectedType.AssemblyQualifiedName;
             else
                 expectedException = (string)Reflect.GetPropertyValue(attribute, "ExpectedExceptionName");
             // Only the persisted field holds the message. No property exposes it.
-            expectedExceptionMessage = (string)Reflect.GetPropertyValue(attribute, "ExpectedMessage");
+            expectedExceptionMessage = GetExpectedMessage(attribute);
         }
 
         private Attribute GetExpectedException(MethodInfo methodInfo)
