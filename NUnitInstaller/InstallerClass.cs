@@ -45,13 +45,12 @@ namespace NUnitInstaller{
             // Path comes from the installer's custom action data; the package is expected under
             // its PrivateAssemblies folder.
             string path = Context.Parameters["path"];          
-            var result = new RegPkg.ParseResult()
+            return new RegPkg.ParseResult()
             {
                 registryRoot = "Software\\Microsoft\\VisualStudio\\9.0",
                 fileName = Path.Combine(Path.Combine(path, "PrivateAssemblies"), "NUnitTest.dll"),
                 registrationMethod = RegistrationMethod.CodeBase
             };
-            return result;
         }
         private void RunSetup()
         {
@@ -68,8 +67,8 @@ namespace NUnitInstaller{
                         // devenv /setup rebuilds the IDE's package cache so the registry change is
                         // picked up; waiting keeps the installer step from finishing before that
                         // rebuild does.
-                        using(Process pTemp = Process.Start(sEnvPath, "/setup"))
-                            if(pTemp != null) pTemp.WaitForExit();
+                        using(Process devenv = Process.Start(sEnvPath, "/setup"))
+                            if(devenv != null) devenv.WaitForExit();
                     }
                 }
             }

@@ -65,9 +65,9 @@ namespace NUnitForVSTS.NUnitTest
                 // If nothing could be loaded, every requested test is reported NotRunnable.
                 foreach (UnitTest test in testClass)
                 {
-                    UnitTestResult nunitTest = ResultFactory.CreateResult(test, this.TestRunId);
-                    nunitTest.Outcome = TestOutcome.NotRunnable;
-                    _testResults.Add(test, nunitTest);
+                    UnitTestResult result = ResultFactory.CreateResult(test, this.TestRunId);
+                    result.Outcome = TestOutcome.NotRunnable;
+                    _testResults.Add(test, result);
                 }
             }
 
@@ -89,8 +89,7 @@ namespace NUnitForVSTS.NUnitTest
             }
             catch (Exception ex)
             {
-                int currentId = AppDomain.CurrentDomain.Id;
-                Trace.WriteLine(currentId);
+                Trace.WriteLine(AppDomain.CurrentDomain.Id);
                 WriteErrorSituation(ex.Message, ex.StackTrace);
             }
         }
@@ -104,18 +103,7 @@ namespace NUnitForVSTS.NUnitTest
                 // collected.
                 if (nunitResult.IsFailure && (nunitResult.FailureSite == FailureSite.TearDown || nunitResult.FailureSite == FailureSite.SetUp))
                 {
-                    string stackTrace = null;
-                    if (nunitResult.StackTrace != null)
-                    {
-                        stackTrace = nunitResult.StackTrace;
-                    }
-
-                    string message = null;
-                    if (nunitResult.Message != null)
-                    {
-                        message = nunitResult.Message;
-                    }
-                    WriteErrorSituation(message, stackTrace);
+                    WriteErrorSituation(nunitResult.Message, nunitResult.StackTrace);
                 }
             }
             catch (Exception ex)
@@ -198,17 +186,17 @@ namespace NUnitForVSTS.NUnitTest
             {
                 foreach (KeyValuePair<ITestElement, UnitTestResult> result in _testResults)
                 {
-                    UnitTestResult test = result.Value;
-                    test.Outcome = TestOutcome.Failed;
+                    UnitTestResult testResult = result.Value;
+                    testResult.Outcome = TestOutcome.Failed;
                     if (stacktrace != null)
                     {
-                        test.ErrorInfo = new TestResultErrorInfo(message);
-                        test.ErrorStackTrace = stacktrace;
+                        testResult.ErrorInfo = new TestResultErrorInfo(message);
+                        testResult.ErrorStackTrace = stacktrace;
                     }
 
                     if (message != null)
                     {
-                        test.AddTextMessage(message);
+                        testResult.AddTextMessage(message);
                     }
                 }
             }
