@@ -37,7 +37,7 @@ namespace NUnitForVSTS
             // The attribute is read through reflection, using its ExpectedException,
             // ExpectedExceptionName and ExpectedMessage properties by name. An attribute that
             // names the exception only as a string has no type, so the name is kept.
-            Attribute expectedException = GetExpectedException(methodInfo);
+            Attribute expectedException = GetExpectedExceptionAttribute(methodInfo);
             if (expectedException != null)
             {
                 Type expectedType = GetExpectedExceptionType(expectedException);
@@ -69,12 +69,11 @@ namespace NUnitForVSTS
         {
             name = method.Method.Name;
             className = method.FixtureType.AssemblyQualifiedName;
-            // Must run before the reads below, which take their values from method.
             NUnitFramework.ApplyExpectedExceptionAttribute(method.Method, method);
             // NUnit 2.6 keeps the expected exception in the method's attribute, not in the test.
             // Prefers the resolved type's assembly-qualified name. Otherwise the exception name is
             // kept as the string it was given.
-            Attribute attribute = GetExpectedException(method.Method);
+            Attribute attribute = GetExpectedExceptionAttribute(method.Method);
             if (attribute == null)
                 return;
             Type expectedType = GetExpectedExceptionType(attribute);
@@ -86,7 +85,7 @@ namespace NUnitForVSTS
             expectedExceptionMessage = GetExpectedMessage(attribute);
         }
 
-        private Attribute GetExpectedException(MethodInfo methodInfo)
+        private Attribute GetExpectedExceptionAttribute(MethodInfo methodInfo)
         {
             return Common.GetAttribute(methodInfo, "NUnit.Framework.ExpectedExceptionAttribute");            
         }

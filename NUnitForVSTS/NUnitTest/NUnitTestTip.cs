@@ -37,11 +37,11 @@ namespace NUnitForVSTS.NUnitTest
         public override ICollection Load(String location, ProjectData projectData, IWarningHandler warningHandler)
         {
             SourceFileExplorer explorer = new SourceFileExplorer();
-            ICollection nunitTest = explorer.Read(location, projectData, warningHandler);
+            ICollection nunitTests = explorer.Read(location, projectData, warningHandler);
             Trace.WriteLine(
             String.Format(CultureInfo.CurrentUICulture,
-                VSPackage.NUnitTestTip_AmountTestsLoaded, nunitTest.Count));
-            return nunitTest;
+                VSPackage.NUnitTestTip_AmountTestsLoaded, nunitTests.Count));
+            return nunitTests;
         }
 
         /// <summary>

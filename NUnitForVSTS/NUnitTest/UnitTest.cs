@@ -92,10 +92,10 @@ namespace NUnitForVSTS.NUnitTest
                 // Everything before the last dot of the full name is the class, e.g.
                 // "Ns.Fixture.Method" gives "Ns.Fixture". A full name without a dot gives an empty
                 // class name.
-                int lastIndexofDotInFullName = test.TestName.FullName.LastIndexOf('.');
-                if (lastIndexofDotInFullName > -1)
+                int lastIndexOfDotInFullName = test.TestName.FullName.LastIndexOf('.');
+                if (lastIndexOfDotInFullName > -1)
                 {
-                    _fullyQualifiedClassName = test.TestName.FullName.Substring(0, lastIndexofDotInFullName);
+                    _fullyQualifiedClassName = test.TestName.FullName.Substring(0, lastIndexOfDotInFullName);
                 }
                 else
                 {
@@ -331,7 +331,7 @@ namespace NUnitForVSTS.NUnitTest
                     // children.
                     if (element.SelectNodes(".//TestMethod", new XmlNamespaceManager(ownerDocument.NameTable)).Count == 0)
                     {
-                        XmlNode urlNode = ownerDocument.CreateNode(XmlNodeType.Element, "TestMethod", element.NamespaceURI);
+                        XmlNode testMethodNode = ownerDocument.CreateNode(XmlNodeType.Element, "TestMethod", element.NamespaceURI);
 
                         // The attribute names codeBase, className and name must match the ones
                         // Load reads back.
@@ -347,12 +347,12 @@ namespace NUnitForVSTS.NUnitTest
                         XmlAttribute name = ownerDocument.CreateAttribute("name");
                         name.Value = Name;
 
-                        urlNode.Attributes.Append(codebaseAttrib);
-                        urlNode.Attributes.Append(adapterName);
-                        urlNode.Attributes.Append(className);
-                        urlNode.Attributes.Append(name);
+                        testMethodNode.Attributes.Append(codebaseAttrib);
+                        testMethodNode.Attributes.Append(adapterName);
+                        testMethodNode.Attributes.Append(className);
+                        testMethodNode.Attributes.Append(name);
                     
-                        element.AppendChild(urlNode); 
+                        element.AppendChild(testMethodNode); 
                     }
                 }
                 catch (Exception ex)
@@ -378,24 +378,24 @@ namespace NUnitForVSTS.NUnitTest
             // The TestMethod children are read and removed before base.Load runs, so base.Load
             // receives the element without them. An attribute that is absent leaves the current
             // value unchanged.
-            foreach (XmlNode urlNode in element.SelectNodes(".//TestMethod", new XmlNamespaceManager(ownerDocument.NameTable)))
+            foreach (XmlNode testMethodNode in element.SelectNodes(".//TestMethod", new XmlNamespaceManager(ownerDocument.NameTable)))
             {
-                XmlAttribute codebaseAttrib = urlNode.Attributes["codeBase"];
+                XmlAttribute codebaseAttrib = testMethodNode.Attributes["codeBase"];
                 if (codebaseAttrib != null)
                 {
                     CodeBase = codebaseAttrib.InnerText;
                 }
-                XmlAttribute classNameAttrib = urlNode.Attributes["className"];
+                XmlAttribute classNameAttrib = testMethodNode.Attributes["className"];
                 if (classNameAttrib != null)
                 {
                     FullyQualifiedClassName = classNameAttrib.InnerText;
                 }
-                XmlAttribute testNameAttrib = urlNode.Attributes["name"];
+                XmlAttribute testNameAttrib = testMethodNode.Attributes["name"];
                 if (testNameAttrib != null)
                 {
                     Name = testNameAttrib.InnerText;
                 }
-                element.RemoveChild(urlNode);
+                element.RemoveChild(testMethodNode);
             }
             base.Load(element, parameters);
             Trace.WriteLine("NUNITELEMENT: AFTER LOAD"); 
