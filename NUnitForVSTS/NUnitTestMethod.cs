@@ -35,14 +35,11 @@ namespace NUnitForVSTS
             className = Assembly.CreateQualifiedName(methodInfo.DeclaringType.Assembly.FullName,
                 methodInfo.DeclaringType.FullName);
             // The attribute is read through reflection, using its ExpectedException,
-            // ExpectedExceptionName and ExpectedMessage properties by name. An attribute that
-            // names the exception only as a string has no type, so the name is kept.
+            // ExpectedExceptionName and ExpectedMessage properties by name.
             Attribute expectedException = GetExpectedExceptionAttribute(methodInfo);
             if (expectedException != null)
             {
-                Type expectedType = GetExpectedExceptionType(expectedException);
-                this.expectedException = expectedType != null ? expectedType.AssemblyQualifiedName
-                    : (string)Reflect.GetPropertyValue(expectedException, "ExpectedExceptionName");
+                this.expectedException = GetExpectedExceptionName(expectedException);
                 this.expectedExceptionMessage = GetExpectedMessage(expectedException);
             }
         }
@@ -65,22 +62,28 @@ namespace NUnitForVSTS
             return (Type)property.GetValue(expectedExceptionAttribute, null);
         }
 
+        /// <summary>
+        /// Prefers the resolved type's assembly-qualified name. An attribute that names the
+        /// exception only as a string has no type, so the name is kept as it was given.
+        /// </summary>
+        private string GetExpectedExceptionName(Attribute expectedExceptionAttribute)
+        {
+            Type expectedType = GetExpectedExceptionType(expectedExceptionAttribute);
+            if (expectedType != null)
+                return expectedType.AssemblyQualifiedName;
+            return (string)Reflect.GetPropertyValue(expectedExceptionAttribute, "ExpectedExceptionName");
+        }
+
         public NUnitTestMethod(NUnit.Core.NUnitTestMethod method)
         {
             name = method.Method.Name;
             className = method.FixtureType.AssemblyQualifiedName;
             NUnitFramework.ApplyExpectedExceptionAttribute(method.Method, method);
             // NUnit 2.6 keeps the expected exception in the method's attribute, not in the test.
-            // Prefers the resolved type's assembly-qualified name. Otherwise the exception name is
-            // kept as the string it was given.
             Attribute attribute = GetExpectedExceptionAttribute(method.Method);
             if (attribute == null)
                 return;
-            Type expectedType = GetExpectedExceptionType(attribute);
-            if (expectedType != null)
-                expectedException = expectedType.AssemblyQualifiedName;
-            else
-                expectedException = (string)Reflect.GetPropertyValue(attribute, "ExpectedExceptionName");
+            expectedException = GetExpectedExceptionName(attribute);
             // Only the persisted field holds the message. No property exposes it.
             expectedExceptionMessage = GetExpectedMessage(attribute);
         }
